@@ -1,0 +1,17 @@
+using Microsoft.VisualBasic.CompilerServices;
+using System;
+
+namespace Cylatia.Services.XMPP
+{
+	[StandardModule]
+	internal sealed class XMPPUtility
+	{
+		public static object ConvertSystemSMTPToEMailAddress(string sAddress)
+        {
+            sAddress = sAddress.Replace("[SMTP:", "");
+            sAddress = sAddress.Replace("]", "");
+
+            return sAddress;
+		}
+	}
+}
