@@ -104,10 +104,10 @@ namespace CylaTia.Services.XMPP
 		{
 			var oReply = new XElement(nsClient + "iq", new XAttribute("type", "result"), oIQ.Attribute("id"));
 			XElement oQuery = oIQ.Elements().FirstOrDefault() ?? oIQ;
-			string sResource = (string)oQuery.Element(oQuery.Name.Namespace + "resource");
 			switch (oQuery.Name.NamespaceName)
 			{
 				case "urn:ietf:params:xml:ns:xmpp-bind":
+					string sResource = (string)oQuery.Element(oQuery.Name.Namespace + "resource");
 					sJID = sUser + "@" + sDomain + "/" + (string.IsNullOrEmpty(sResource) ? Guid.NewGuid().ToString("N") : sResource);
 					oReply.Add(new XElement(oQuery.Name, new XElement(oQuery.Name.Namespace + "jid", sJID)));
 					break;

@@ -51,8 +51,9 @@ namespace Cylatia.Services.XMPP.Tests
 
 			typeof(XMPPWindowsService).GetMethod("OnStop", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(oService, null);
 			Assert.Throws<SocketException>(() => Connect());
-			Assert.Contains("Service::OnStart", File.ReadAllText(sLog));
-			Assert.Contains("Service::OnStop", File.ReadAllText(sLog));
+			string sText = File.ReadAllText(sLog);
+			Assert.Contains("Service::OnStart", sText);
+			Assert.Contains("Service::OnStop", sText);
 		}
 
 		private static NetworkStream Connect()
