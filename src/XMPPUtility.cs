@@ -6,7 +6,7 @@ namespace Cylatia.Services.XMPP
 	[StandardModule]
 	internal sealed class XMPPUtility
 	{
-		public static object ConvertSystemSMTPToEMailAddress(string sAddress)
+		public static string ConvertSystemSMTPToEMailAddress(string sAddress)
         {
             sAddress = sAddress.Replace("[SMTP:", "");
             sAddress = sAddress.Replace("]", "");
